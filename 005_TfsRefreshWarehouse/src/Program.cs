@@ -113,6 +113,9 @@ namespace TfsRefreshWarehouse
             // below is reached only on the success paths.
             using (WarehouseControlWebServiceSoapClient controller = new WarehouseControlWebServiceSoapClient(binding, remoteAddress))
             {
+                // Mono's WCF client refuses Ntlm transport credentials without a user name, where
+                // Windows sends the current user's, so the current user is named here.
+                controller.ClientCredentials.UserName.UserName = Environment.UserName;
                 if (Arguments.ShowStatus)
                 {
                     //Status is the argument. Display time of last sync processing only, then exit.

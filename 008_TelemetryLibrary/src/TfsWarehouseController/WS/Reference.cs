@@ -1,4 +1,4 @@
-namespace TfsWarehouseController.WS {
+namespace TfsRefreshWarehouse.TfsWarehouseControlWebServiceReference {
     using System.Xml.Serialization;
     
     
@@ -50,7 +50,7 @@ namespace TfsWarehouseController.WS {
         }
     }
 }
-namespace TfsWarehouseController.WS {
+namespace TfsRefreshWarehouse.TfsWarehouseControlWebServiceReference {
     
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetProcessingStatus", WrapperNamespace="http://schemas.microsoft.com/TeamFoundation/2005/06/Services/Controller/03", IsWrapped=true)]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]

@@ -1,4 +1,4 @@
-namespace TfsWarehouseController.WS {
+namespace TfsRefreshWarehouse.TfsWarehouseControlWebServiceReference {
     using System.Xml.Serialization;
     
     

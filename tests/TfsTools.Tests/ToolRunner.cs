@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TfsTools.Tests
+{
+    /// <summary>
+    /// Runs a program of the suite from the output folder under Mono, as a user does, and keeps
+    /// its output, exit code and telemetry log.
+    /// </summary>
+    public class ToolRun
+    {
+        public int ExitCode;
+        public string Output;
+        public string Telemetry;
+    }
+
+    public static class ToolRunner
+    {
+        public static readonly string BinFolder = FindBinFolder();
+
+        private static string FindBinFolder()
+        {
+            var folder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(folder.FullName, "TfsTools.slnx")))
+            {
+                folder = folder.Parent;
+            }
+            return Path.Combine(folder.FullName, "bin");
+        }
+
+        public static string NewTempFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "tfstools-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public static ProcessStartInfo StartInfo(string exe, string arguments, IDictionary<string, string> environment = null)
+        {
+            var info = new ProcessStartInfo("mono", "\"" + Path.Combine(BinFolder, exe) + "\" " + arguments)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            if (environment != null)
+            {
+                foreach (var pair in environment)
+                {
+                    info.EnvironmentVariables[pair.Key] = pair.Value;
+                }
+            }
+            return info;
+        }
+
+        public static ToolRun Run(string exe, string arguments, IDictionary<string, string> environment = null)
+        {
+            string telemetryLog = Path.GetTempFileName();
+            var env = new Dictionary<string, string>(environment ?? new Dictionary<string, string>());
+            env["ANALYTICS_STANDIN_LOG"] = telemetryLog;
+
+            using (var process = Process.Start(StartInfo(exe, arguments, env)))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                string output = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(120000), exe + " did not end");
+                var run = new ToolRun { ExitCode = process.ExitCode, Output = output + error.Result, Telemetry = File.ReadAllText(telemetryLog) };
+                File.Delete(telemetryLog);
+                return run;
+            }
+        }
+    }
+}
