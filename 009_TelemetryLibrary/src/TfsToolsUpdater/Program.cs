@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Windows.Forms;
 using System.Diagnostics;
 using System.IO;
@@ -35,7 +36,7 @@ namespace TfsToolsUpdater
                     File.Delete(updateFile);
 
                 // Download the update package
-                DownloadFile(updateFile, "http://updates.example/downloads/TFS2013/TfsToolsSuite.zip");
+                DownloadFile(updateFile, ConfigurationManager.AppSettings["PackageUrl"]);
                 
                 // Extract "update.exe" into "update2.exe"
                 bool resultExtracted = ExtractSingleFile(updateFile, currentFolder, "update.exe", "update2.exe");
