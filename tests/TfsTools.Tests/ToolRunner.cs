@@ -88,3 +88,40 @@ namespace TfsTools.Tests
         }
     }
 }
+
+namespace TfsTools.Tests
+{
+    /// <summary>
+    /// A folder of collection files for the TFS client stand-in ($TFS_STANDIN_DATA), and runs of
+    /// the tools against it.
+    /// </summary>
+    public class TfsStandIn : IDisposable
+    {
+        public readonly string Folder = ToolRunner.NewTempFolder();
+
+        public string Url(string collection)
+        {
+            return "http://127.0.0.1:8080/tfs/" + collection;
+        }
+
+        public void Write(string collection, string content)
+        {
+            File.WriteAllText(Path.Combine(Folder, collection + ".xml"), "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" + content);
+        }
+
+        public string Read(string collection)
+        {
+            return File.ReadAllText(Path.Combine(Folder, collection + ".xml"));
+        }
+
+        public ToolRun Run(string exe, string arguments)
+        {
+            return ToolRunner.Run(exe, arguments, new Dictionary<string, string> { { "TFS_STANDIN_DATA", Folder } });
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(Folder, true);
+        }
+    }
+}

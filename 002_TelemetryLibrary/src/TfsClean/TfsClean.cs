@@ -6,7 +6,6 @@ using System.ServiceModel;
 using System.Linq;
 using System.Xml.Serialization;
 using Microsoft.TeamFoundation.Client;
-using Microsoft.TeamFoundation.Server;
 using Microsoft.TeamFoundation.VersionControl.Client;
 using ConsoleLibrary;
 using InternalLibrary;

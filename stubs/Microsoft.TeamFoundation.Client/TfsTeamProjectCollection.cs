@@ -1,0 +1,85 @@
+// Stand-in for the TFS client object model: the connection to a team project collection; its
+// services work on the collection's XML file (see CollectionData).
+using System;
+using Microsoft.TeamFoundation.Framework.Client;
+using Microsoft.TeamFoundation.VersionControl.Client;
+
+namespace Microsoft.TeamFoundation.Client
+{
+    public static class TfsTeamProjectCollectionFactory
+    {
+        public static TfsTeamProjectCollection GetTeamProjectCollection(Uri collectionUri)
+        {
+            return new TfsTeamProjectCollection(collectionUri);
+        }
+    }
+
+    public class TfsTeamProjectCollection : IDisposable
+    {
+        private readonly Uri _uri;
+        private CollectionData _data;
+
+        public TfsTeamProjectCollection(Uri uri)
+        {
+            _uri = uri;
+        }
+
+        internal CollectionData Data
+        {
+            get
+            {
+                EnsureAuthenticated();
+                return _data;
+            }
+        }
+
+        public string Name
+        {
+            get { return CollectionData.NameOf(_uri); }
+        }
+
+        public TeamFoundationIdentity AuthorizedIdentity
+        {
+            get { return new TeamFoundationIdentity(CollectionData.Text(Data.Root, "user")); }
+        }
+
+        public void EnsureAuthenticated()
+        {
+            if (_data == null)
+            {
+                _data = CollectionData.Load(_uri);
+            }
+        }
+
+        public T GetService<T>()
+        {
+            return (T)CreateService(typeof(T));
+        }
+
+        private object CreateService(Type type)
+        {
+            if (type == typeof(VersionControlServer))
+            {
+                return new VersionControlServer(Data);
+            }
+            throw new NotSupportedException("The stand-in has no service " + type.FullName);
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}
+
+namespace Microsoft.TeamFoundation.Framework.Client
+{
+    public class TeamFoundationIdentity
+    {
+        internal TeamFoundationIdentity(string displayName)
+        {
+            DisplayName = displayName;
+        }
+
+        public string DisplayName { get; private set; }
+    }
+}
