@@ -1,6 +1,7 @@
 // Stand-in for the TFS client object model: the connection to a team project collection; its
 // services work on the collection's XML file (see CollectionData).
 using System;
+using Microsoft.TeamFoundation.Build.Client;
 using Microsoft.TeamFoundation.Framework.Client;
 using Microsoft.TeamFoundation.VersionControl.Client;
 
@@ -61,6 +62,10 @@ namespace Microsoft.TeamFoundation.Client
             if (type == typeof(VersionControlServer))
             {
                 return new VersionControlServer(Data);
+            }
+            if (type == typeof(IBuildServer))
+            {
+                return new BuildServer(Data);
             }
             throw new NotSupportedException("The stand-in has no service " + type.FullName);
         }
