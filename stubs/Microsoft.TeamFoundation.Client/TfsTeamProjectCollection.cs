@@ -4,6 +4,7 @@ using System;
 using Microsoft.TeamFoundation.Build.Client;
 using Microsoft.TeamFoundation.Framework.Client;
 using Microsoft.TeamFoundation.VersionControl.Client;
+using Microsoft.TeamFoundation.WorkItemTracking.Client;
 
 namespace Microsoft.TeamFoundation.Client
 {
@@ -66,6 +67,10 @@ namespace Microsoft.TeamFoundation.Client
             if (type == typeof(IBuildServer))
             {
                 return new BuildServer(Data);
+            }
+            if (type == typeof(WorkItemStore))
+            {
+                return new WorkItemStore(Data);
             }
             throw new NotSupportedException("The stand-in has no service " + type.FullName);
         }
