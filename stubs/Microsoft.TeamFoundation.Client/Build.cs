@@ -33,6 +33,61 @@ namespace Microsoft.TeamFoundation.Build.Client
         IBuildDetailSpec CreateBuildDetailSpec(string teamProject);
 
         IBuildQueryResult QueryBuilds(IBuildDetailSpec buildDetailSpec);
+
+        IBuildController[] QueryBuildControllers();
+
+        IBuildAgentSpec CreateBuildAgentSpec();
+
+        IBuildAgentQueryResult QueryBuildAgents(IBuildAgentSpec buildAgentSpec);
+
+        IBuildDefinitionSpec CreateBuildDefinitionSpec(string teamProject);
+
+        IBuildDefinitionQueryResult QueryBuildDefinitions(IBuildDefinitionSpec buildDefinitionSpec);
+    }
+
+    public interface IBuildController
+    {
+        string Name { get; }
+    }
+
+    public interface IBuildAgent
+    {
+        string Name { get; }
+    }
+
+    public interface IBuildDefinition
+    {
+        string Name { get; }
+    }
+
+    /// <summary>
+    /// Agents by name and controller name; "*" matches every one.
+    /// </summary>
+    public interface IBuildAgentSpec
+    {
+        string Name { get; set; }
+
+        string ControllerName { get; set; }
+    }
+
+    public interface IBuildAgentQueryResult
+    {
+        IBuildAgent[] Agents { get; }
+    }
+
+    /// <summary>
+    /// Definitions by team project and name; "*" matches every one.
+    /// </summary>
+    public interface IBuildDefinitionSpec
+    {
+        string TeamProject { get; }
+
+        string Name { get; set; }
+    }
+
+    public interface IBuildDefinitionQueryResult
+    {
+        IBuildDefinition[] Definitions { get; }
     }
 
     public interface IBuildDetailSpec
@@ -101,7 +156,7 @@ namespace Microsoft.TeamFoundation.Build.Client
         public IBuildQueryResult QueryBuilds(IBuildDetailSpec spec)
         {
             var builds = _data.Root.Elements("Build")
-                .Where(b => spec.TeamProject == "*" || CollectionData.Matches(spec.TeamProject, CollectionData.Text(b, "project")))
+                .Where(b => Matches(spec.TeamProject, CollectionData.Text(b, "project")))
                 .Where(b => (spec.Status & (BuildStatus)Enum.Parse(typeof(BuildStatus), CollectionData.Text(b, "status"))) != 0)
                 .Where(b => spec.QueryDeletedOption == QueryDeletedOption.IncludeDeleted
                     || CollectionData.Flag(b, "deleted") == (spec.QueryDeletedOption == QueryDeletedOption.OnlyDeleted))
@@ -110,6 +165,71 @@ namespace Microsoft.TeamFoundation.Build.Client
                 .ToArray();
             return new BuildQueryResult { Builds = builds };
         }
+
+        public IBuildController[] QueryBuildControllers()
+        {
+            return _data.Root.Elements("BuildController").Select(c => new NamedBuildObject { Name = CollectionData.Text(c, "name") }).ToArray();
+        }
+
+        public IBuildAgentSpec CreateBuildAgentSpec()
+        {
+            return new BuildAgentSpec { Name = "*", ControllerName = "*" };
+        }
+
+        public IBuildAgentQueryResult QueryBuildAgents(IBuildAgentSpec spec)
+        {
+            var agents = _data.Root.Elements("BuildAgent")
+                .Where(a => Matches(spec.Name, CollectionData.Text(a, "name")) && Matches(spec.ControllerName, CollectionData.Text(a, "controller")))
+                .Select(a => new NamedBuildObject { Name = CollectionData.Text(a, "name") });
+            return new BuildAgentQueryResult { Agents = agents.ToArray() };
+        }
+
+        public IBuildDefinitionSpec CreateBuildDefinitionSpec(string teamProject)
+        {
+            return new BuildDefinitionSpec { TeamProject = teamProject, Name = "*" };
+        }
+
+        public IBuildDefinitionQueryResult QueryBuildDefinitions(IBuildDefinitionSpec spec)
+        {
+            var definitions = _data.Root.Elements("BuildDefinition")
+                .Where(d => Matches(spec.TeamProject, CollectionData.Text(d, "project")) && Matches(spec.Name, CollectionData.Text(d, "name")))
+                .Select(d => new NamedBuildObject { Name = CollectionData.Text(d, "name") });
+            return new BuildDefinitionQueryResult { Definitions = definitions.ToArray() };
+        }
+
+        private static bool Matches(string filter, string value)
+        {
+            return filter == "*" || CollectionData.Matches(filter, value);
+        }
+    }
+
+    internal class NamedBuildObject : IBuildController, IBuildAgent, IBuildDefinition
+    {
+        public string Name { get; set; }
+    }
+
+    internal class BuildAgentSpec : IBuildAgentSpec
+    {
+        public string Name { get; set; }
+
+        public string ControllerName { get; set; }
+    }
+
+    internal class BuildDefinitionSpec : IBuildDefinitionSpec
+    {
+        public string TeamProject { get; set; }
+
+        public string Name { get; set; }
+    }
+
+    internal class BuildAgentQueryResult : IBuildAgentQueryResult
+    {
+        public IBuildAgent[] Agents { get; set; }
+    }
+
+    internal class BuildDefinitionQueryResult : IBuildDefinitionQueryResult
+    {
+        public IBuildDefinition[] Definitions { get; set; }
     }
 
     internal class BuildDetailSpec : IBuildDetailSpec

@@ -1,8 +1,11 @@
 // Stand-in for the TFS client object model: the connection to a team project collection; its
 // services work on the collection's XML file (see CollectionData).
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Microsoft.TeamFoundation.Build.Client;
 using Microsoft.TeamFoundation.Framework.Client;
+using Microsoft.TeamFoundation.TestManagement.Client;
 using Microsoft.TeamFoundation.VersionControl.Client;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
 
@@ -72,12 +75,55 @@ namespace Microsoft.TeamFoundation.Client
             {
                 return new WorkItemStore(Data);
             }
+            if (type == typeof(ITestManagementService))
+            {
+                return new TestManagementService(Data);
+            }
+            if (type == typeof(TfsTeamService))
+            {
+                return new TfsTeamService(Data);
+            }
             throw new NotSupportedException("The stand-in has no service " + type.FullName);
         }
 
         public void Dispose()
         {
         }
+    }
+}
+
+namespace Microsoft.TeamFoundation.Client
+{
+    /// <summary>
+    /// The teams of the team projects: each &lt;Project&gt;'s &lt;Team name&gt; children.
+    /// </summary>
+    public class TfsTeamService
+    {
+        private readonly CollectionData _data;
+
+        internal TfsTeamService(CollectionData data)
+        {
+            _data = data;
+        }
+
+        public IEnumerable<TeamFoundationTeam> QueryTeams(string projectUri)
+        {
+            return _data.Root.Elements("Project")
+                .Where(p => new Project(p).Uri.ToString() == projectUri)
+                .SelectMany(p => p.Elements("Team"))
+                .Select(t => new TeamFoundationTeam(CollectionData.Text(t, "name")))
+                .ToArray();
+        }
+    }
+
+    public class TeamFoundationTeam
+    {
+        internal TeamFoundationTeam(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; private set; }
     }
 }
 

@@ -1,6 +1,7 @@
 // Stand-in for the TFS client object model: version control, computed from the collection's XML
 // file (see CollectionData and README.md): <Item>, <Label>, <Workspace> and <Shelveset> elements.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -97,6 +98,44 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
                     && CollectionData.Matches(owner, CollectionData.Text(l, "owner")))
                 .Select(l => new VersionControlLabel(l, includeItems))
                 .ToArray();
+        }
+
+        /// <summary>
+        /// The changesets with a change under the path, newest first.
+        /// </summary>
+        public IEnumerable<Changeset> QueryHistory(string path, RecursionType recursion)
+        {
+            return _data.Root.Elements("Changeset")
+                .Where(c => c.Elements("Change").Any(change => IsUnder(CollectionData.Text(change, "path"), path, recursion)))
+                .Select(c => new Changeset(c))
+                .OrderByDescending(c => c.ChangesetId)
+                .ToArray();
+        }
+
+        public int GetLatestChangesetId()
+        {
+            return _data.Root.Elements("Changeset").Select(c => CollectionData.Number(c, "id")).DefaultIfEmpty(0).Max();
+        }
+
+        /// <summary>
+        /// The root branches (those without a parent), with their child branches as deep as the
+        /// recursion goes.
+        /// </summary>
+        public BranchObject[] QueryRootBranchObjects(RecursionType recursion)
+        {
+            var branches = _data.Root.Elements("Branch").ToList();
+            var found = branches.Where(b => CollectionData.Text(b, "parent") == null).ToList();
+            for (var level = found; recursion != RecursionType.None && level.Count > 0; )
+            {
+                var parents = level.Select(b => CollectionData.Text(b, "path")).ToList();
+                level = branches.Where(b => parents.Contains(CollectionData.Text(b, "parent"))).ToList();
+                found.AddRange(level);
+                if (recursion == RecursionType.OneLevel)
+                {
+                    break;
+                }
+            }
+            return found.Select(b => new BranchObject(CollectionData.Text(b, "path"))).ToArray();
         }
 
         public ItemSet GetItems(string path, VersionSpec version, RecursionType recursion, DeletedState deletedState, ItemType itemType)
@@ -290,5 +329,25 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
         public DateTime LastModifiedDate { get; private set; }
 
         public Item[] Items { get; private set; }
+    }
+
+    public class Changeset
+    {
+        internal Changeset(XElement element)
+        {
+            ChangesetId = CollectionData.Number(element, "id");
+        }
+
+        public int ChangesetId { get; private set; }
+    }
+
+    public class BranchObject
+    {
+        internal BranchObject(string path)
+        {
+            Path = path;
+        }
+
+        public string Path { get; private set; }
     }
 }

@@ -112,10 +112,13 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         internal Project(XElement element)
         {
             Name = CollectionData.Text(element, "name");
+            Uri = new Uri("vstfs:///Classification/TeamProject/" + Uri.EscapeDataString(Name));
             WorkItemTypes = new WorkItemTypeCollection(element.Elements("WorkItemType").Select(t => new WorkItemType(t)));
         }
 
         public string Name { get; private set; }
+
+        public Uri Uri { get; private set; }
 
         public WorkItemTypeCollection WorkItemTypes { get; private set; }
     }
@@ -304,6 +307,20 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public int Id
         {
             get { return Int32.Parse(_values["System.Id"], CultureInfo.InvariantCulture); }
+        }
+
+        public string ChangedBy
+        {
+            get { return (string)this["System.ChangedBy"]; }
+        }
+
+        public int AttachedFileCount
+        {
+            get
+            {
+                int count;
+                return Int32.TryParse((string)this["System.AttachedFileCount"], out count) ? count : 0;
+            }
         }
 
         /// <summary>

@@ -26,8 +26,7 @@ namespace TfsStats
         protected override ExitCodes OnExecute()
         {
             string url = Arguments.CollectionUrl;
-            // Counters that are summed in loops start at zero; teams is never set and always
-            // prints 0.
+            // Counters that are summed in loops start at zero.
             int projects, workItems, attachments = 0, users = 0, fields, teams = 0;
             int files, workspaces, changesets, labels, shelvesets, branchObjects;
             int buildControllers, buildAgents, buildDefinitions, builds;
@@ -86,15 +85,17 @@ namespace TfsStats
                 builds = buildService.QueryBuilds(detailSpec).Builds.Length;
 
                 var tfsTestService = tpc.GetService<ITestManagementService>();
+                var teamService = tpc.GetService<TfsTeamService>();
 
                 testControllers = tfsTestService.TestControllers.Query().Count<ITestController>();
                 testRuns = tfsTestService.QueryTestRuns("SELECT * FROM TestRun").Count<ITestRun>();
-                // Test plans are queried per team project and summed, because the query is scoped
-                // to one project.
+                // Test plans and teams are queried per team project and summed, because the
+                // queries are scoped to one project.
                 foreach (Project prj in witService.Projects)
                 {
                     var tProject = tfsTestService.GetTeamProject(prj);
                     testPlans += tProject.TestPlans.Query(@"SELECT * FROM TestPlan").Count<ITestPlan>();
+                    teams += teamService.QueryTeams(prj.Uri.ToString()).Count();
                 }
             }
             
