@@ -125,3 +125,56 @@ namespace TfsTools.Tests
         }
     }
 }
+
+namespace TfsTools.Tests
+{
+    /// <summary>
+    /// The stand-in application tier (TfsServer.exe) on a free port of 127.0.0.1, with the data of
+    /// a TfsStandIn; its output is kept, and it is ended on Dispose.
+    /// </summary>
+    public class TfsServerProcess : IDisposable
+    {
+        private readonly Process _process;
+        private readonly System.Text.StringBuilder _output = new System.Text.StringBuilder();
+
+        public TfsServerProcess(TfsStandIn data)
+        {
+            Url = "http://127.0.0.1:" + ToolRunner.FreePort() + "/tfs";
+            var listening = new System.Threading.ManualResetEventSlim();
+            _process = Process.Start(ToolRunner.StartInfo("TfsServer.exe", Url + "/",
+                new Dictionary<string, string> { { "TFS_STANDIN_DATA", data.Folder } }));
+            _process.OutputDataReceived += (sender, e) =>
+            {
+                lock (_output)
+                {
+                    _output.AppendLine(e.Data);
+                }
+                if (e.Data != null && e.Data.StartsWith("Listening on"))
+                {
+                    listening.Set();
+                }
+            };
+            _process.BeginOutputReadLine();
+            Assert.True(listening.Wait(30000), "TfsServer did not start");
+        }
+
+        public string Url { get; private set; }
+
+        public string Output
+        {
+            get
+            {
+                lock (_output)
+                {
+                    return _output.ToString();
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            _process.Kill();
+            _process.WaitForExit();
+        }
+    }
+}
