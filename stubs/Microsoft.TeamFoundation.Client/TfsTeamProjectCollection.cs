@@ -83,6 +83,10 @@ namespace Microsoft.TeamFoundation.Client
             {
                 return new TfsTeamService(Data);
             }
+            if (type == typeof(TswaClientHyperlinkService))
+            {
+                return new TswaClientHyperlinkService(_uri);
+            }
             throw new NotSupportedException("The stand-in has no service " + type.FullName);
         }
 

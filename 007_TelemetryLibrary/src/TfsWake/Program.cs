@@ -4,7 +4,6 @@ using Microsoft.TeamFoundation.Client;
 using Microsoft.TeamFoundation.Framework.Client;
 using Microsoft.TeamFoundation.Framework.Common;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
-using Microsoft.TeamFoundation.WorkItemTracking.Common;
 using System;
 using System.Diagnostics;
 using System.Net;
@@ -92,7 +91,8 @@ namespace TfsWake
 
     /// <summary>
     /// Sends the request with the current Windows credentials; the response body is never read,
-    /// only the call blocking until a response arrives or the timeout expires.
+    /// only the call blocking until a response arrives or the timeout expires. The response is
+    /// closed, so its connection is free for the next request.
     /// </summary>
     private void WakeUri(Uri uri)
     {
@@ -100,7 +100,7 @@ namespace TfsWake
       webRequest.UseDefaultCredentials = true;
       webRequest.Timeout = Arguments.Timeout * 1000;
       // Throws WebException on an error status or timeout, which stops the whole run.
-      webRequest.GetResponse();
+      webRequest.GetResponse().Close();
     }
     
     static void Main(string[] args)
