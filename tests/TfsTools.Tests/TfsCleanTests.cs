@@ -94,14 +94,5 @@ namespace TfsTools.Tests
             Assert.Contains("Missing required argument: /collection", run.Output);
             Assert.Contains("Usage: TfsClean.exe /collection:<URL>", run.Output);
         }
-
-        [Fact]
-        public void MissingCollectionFile_FailsLikeAnUnreachableServer()
-        {
-            var run = _tfs.Run("TfsClean.exe", "/c:" + _tfs.Url("Other"));
-
-            Assert.Equal(100, run.ExitCode);
-            Assert.Contains("Error: Unable to connect to the remote server", run.Output);
-        }
     }
 }

@@ -66,6 +66,7 @@ namespace TfsTools.Tests
             Assert.Contains("Exported 1 files. 1 files skipped.", run.Output);
             Assert.Equal(new[] { Path.Combine(_local, "a.cs") }, Directory.GetFiles(_local, "*", SearchOption.AllDirectories));
             Assert.Equal("class A {}", Local("a.cs"));
+            Assert.DoesNotContain("Skipping (destroyed file)", run.Output);
             Assert.Contains("EQATEC\tFeatureValue\tTfsExport.NumberOfFilesExported=1", run.Telemetry);
             Assert.Contains("EQATEC\tFeatureValue\tTfsExport.NumberOfFilesSkipped=1", run.Telemetry);
             Assert.Contains("EQATEC\tFeatureComplete\tTfsExport", run.Telemetry);
@@ -136,13 +137,14 @@ namespace TfsTools.Tests
         [Fact]
         public void Label_ExportsTheLabelledVersion()
         {
-            var run = Export("/serverpath:LR1");
+            var run = Export("/serverpath:LR1 /verbose");
 
             Assert.Equal(0, run.ExitCode);
             Assert.Contains("Downloading label: R1", run.Output);
             Assert.Contains("Label comment: First", run.Output);
             Assert.Equal("class A { /* v1 */ }", Local("a.cs"));
             Assert.False(File.Exists(Path.Combine(_local, "x.cs")));
+            Assert.Contains("Skipping (deleted file) $/Alpha/src/x.cs", run.Output);
             Assert.Contains("Exported 1 files. 1 files skipped.", run.Output);
         }
 
