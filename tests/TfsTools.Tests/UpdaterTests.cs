@@ -4,7 +4,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Net;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -23,16 +22,16 @@ namespace TfsTools.Tests
 
         public UpdaterTests()
         {
-            _display = ":" + (100 + ToolRunner.FreePort() % 400);
-            _xvfb = Process.Start(new ProcessStartInfo("Xvfb", _display + " -screen 0 800x600x24") { UseShellExecute = false });
-            Thread.Sleep(1000);
+            // Xvfb picks a free display and writes its number once it is ready.
+            _xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -screen 0 800x600x24") { UseShellExecute = false, RedirectStandardOutput = true });
+            _display = ":" + _xvfb.StandardOutput.ReadLine().Trim();
             File.Copy(Path.Combine(ToolRunner.BinFolder, "update.exe"), Path.Combine(_folder, "update.exe"));
             File.WriteAllText(Path.Combine(_folder, "TfsStats.exe"), "old");
         }
 
         public void Dispose()
         {
-            _xvfb.Kill();
+            Process.Start("kill", _xvfb.Id.ToString()).WaitForExit();
             _xvfb.WaitForExit();
             Directory.Delete(_folder, true);
         }
@@ -104,12 +103,15 @@ namespace TfsTools.Tests
                 // The chain's processes inherit the output, so it ends when the last one does.
                 var output = process.StandardOutput.ReadToEndAsync();
                 process.StandardError.ReadToEndAsync();
-                var closeBox = new ProcessStartInfo("timeout",
-                    "60 xdotool search --sync --name ^update.exe$ windowfocus --sync key --window %1 Return")
-                { UseShellExecute = false };
+                // The box may not take keys as soon as it shows, so Return is pressed until it closes.
+                var closeBox = new ProcessStartInfo("xdotool", "search --name ^update.exe$ windowfocus key --window %1 Return")
+                { UseShellExecute = false, RedirectStandardError = true };
                 closeBox.EnvironmentVariables["DISPLAY"] = _display;
-                Assert.True(Process.Start(closeBox).WaitForExit(70000));
-                Assert.True(output.Wait(60000), "update.exe did not end");
+                for (int tries = 0; tries < 60 && !output.Wait(1000); tries++)
+                {
+                    Process.Start(closeBox).WaitForExit();
+                }
+                Assert.True(output.Wait(1000), "update.exe did not end");
                 var messages = new StringBuilder();
                 string trace = output.Result;
                 for (int at = trace.IndexOf("ENTER: System.Windows.Forms.MessageBox:Show"); at >= 0; at = trace.IndexOf("ENTER: System.Windows.Forms.MessageBox:Show", at + 1))
