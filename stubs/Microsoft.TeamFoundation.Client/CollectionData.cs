@@ -74,11 +74,6 @@ namespace Microsoft.TeamFoundation.Client
             return text == null ? DateTime.MinValue : DateTime.Parse(text, CultureInfo.InvariantCulture);
         }
 
-        public static string FormatDate(DateTime date)
-        {
-            return date.ToString("o", CultureInfo.InvariantCulture);
-        }
-
         /// <summary>
         /// Whether a value matches a query filter: a null filter matches everything; names compare
         /// case-insensitively.
