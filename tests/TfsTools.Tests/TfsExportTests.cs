@@ -108,7 +108,7 @@ namespace TfsTools.Tests
         [Fact]
         public void RemoveBindings_StripsEachKindOfBindingAndSkipsSccFiles()
         {
-            var run = Export("/serverpath:$/Alpha /removebindings /ignoredestroyed");
+            var run = Export("/serverpath:$/Alpha /removebindings /settimestamps /ignoredestroyed");
 
             Assert.Equal(0, run.ExitCode);
             Assert.False(File.Exists(Path.Combine(_local, "App.vssscc")));
@@ -121,6 +121,7 @@ namespace TfsTools.Tests
             Assert.Contains("ProjectType", Local("Setup.vdproj"));
             Assert.DoesNotContain("Scc", Local("Db.dbp"));
             Assert.Contains("Source control bindings were removed.", run.Output);
+            Assert.Equal(new DateTime(2024, 5, 1, 10, 0, 0, DateTimeKind.Utc), File.GetLastWriteTimeUtc(Path.Combine(_local, "App.sln")));
         }
 
         [Fact]

@@ -218,14 +218,6 @@ namespace TfsExport
                             vcs.DownloadFile(item.ServerItem, item.DeletionId, spec, fileDest);
                         }
 
-                        // Must run after the download, which writes the file with the current
-                        // time.
-                        if (setTimestamps)
-                        {
-                            // Override timestamps with checked-in date
-                            File.SetLastWriteTimeUtc(fileDest, item.CheckinDate.ToUniversalTime());
-                        }
-
                         WriteLine(ConsoleColor.Green, "done");
 
                         // Unbinding rewrites the downloaded file, so it needs the file on disk and
@@ -240,6 +232,14 @@ namespace TfsExport
                             {
                                 WriteLine(ConsoleColor.DarkGray, "  No source control binding found.");
                             }
+                        }
+
+                        // Must run after the download and the unbinding, which write the file with
+                        // the current time.
+                        if (setTimestamps)
+                        {
+                            // Override timestamps with checked-in date
+                            File.SetLastWriteTimeUtc(fileDest, item.CheckinDate.ToUniversalTime());
                         }
                     }
 
