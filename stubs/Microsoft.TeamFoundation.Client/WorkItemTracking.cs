@@ -324,14 +324,14 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         }
 
         /// <summary>
-        /// A field's value; a field without a value reads as an empty string.
+        /// A field's value; a field that was never set reads as null.
         /// </summary>
         public object this[string name]
         {
             get
             {
                 string value;
-                return _values.TryGetValue(name, out value) ? value : String.Empty;
+                return _values.TryGetValue(name, out value) ? value : null;
             }
             set
             {

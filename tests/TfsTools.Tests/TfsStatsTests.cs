@@ -34,6 +34,7 @@ namespace TfsTools.Tests
                 + WorkItem(1, "Amy", 1, 2) + WorkItem(2, "Bob", 3, 0) + WorkItem(3, "Amy", 5, 3) + WorkItem(4, "Carl", 30, 1)
                 + "<Changeset id='1'><Change path='$/Alpha/a.cs' /></Changeset><Changeset id='2'><Change path='$/Beta/b.cs' /></Changeset>"
                 + "<Changeset id='3'><Change path='$/Alpha/c.cs' /><Change path='$/Beta/d.cs' /></Changeset><Changeset id='5' />"
+                + "<Item path='$/Alpha' type='Folder' /><Item path='$/Alpha/a.cs' /><Item path='$/Alpha/c.cs' /><Item path='$/Beta/b.cs' /><Item path='$/Beta/e.cs' /><Item path='$/Beta/d.cs' deletionId='3' />"
                 + "<Workspace name='w1' owner='Amy' /><Workspace name='w2' owner='Bob' />"
                 + "<Label name='R1' scope='$/Alpha' />"
                 + "<Shelveset name='s1' owner='Amy' /><Shelveset name='s2' owner='Bob' /><Shelveset name='s3' owner='Bob' />"
@@ -51,7 +52,7 @@ namespace TfsTools.Tests
             Assert.Contains("Connected to Coll as Jane Admin.\n"
                 + "-- Work Items --\n# Team Projects: 3\n# Work Items: 4\n# Work Item Attachments: 6\n"
                 + "# Work Item Active Users: 2\n# Field Definitions: 3\n# Teams: 3\n\n"
-                + "-- Team Foundation Version Control --\n# Files: 3\n# Workspaces: 2\n# Changesets: 5\n"
+                + "-- Team Foundation Version Control --\n# Files: 4\n# Workspaces: 2\n# Changesets: 5\n"
                 + "# Labels: 1\n# Shelvesets: 3\n# Branch Objects: 3\n\n"
                 + "-- Team Foundation Build --\n# Build Controllers: 1\n# Build Agents: 2\n# Build Definitions: 3\n# Builds: 3\n\n"
                 + "-- Test Case Management --\n# Test Controllers: 1\n# Test Runs: 2\n# Test Plans: 3\n", run.Output);

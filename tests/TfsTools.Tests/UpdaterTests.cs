@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
@@ -43,7 +44,7 @@ namespace TfsTools.Tests
                 config.Replace("http://updates.example/downloads/TFS2013/TfsToolsSuite.zip", url));
         }
 
-        private static byte[] Package(bool withUpdater)
+        private static byte[] Package(bool withUpdater, params string[] moreEntries)
         {
             using (var stream = new MemoryStream())
             {
@@ -57,9 +58,12 @@ namespace TfsTools.Tests
                     {
                         writer.Write("new");
                     }
-                    using (var writer = new StreamWriter(zip.CreateEntry("TfsNew.exe").Open()))
+                    foreach (string name in new[] { "TfsNew.exe" }.Concat(moreEntries))
                     {
-                        writer.Write("added");
+                        using (var writer = new StreamWriter(zip.CreateEntry(name).Open()))
+                        {
+                            writer.Write(name.EndsWith("/") ? "" : "added");
+                        }
                     }
                 }
                 return stream.ToArray();
@@ -126,13 +130,14 @@ namespace TfsTools.Tests
         [Fact]
         public void Update_ReplacesTheFolderWithThePackage()
         {
-            SetPackageUrl(Serve(Package(withUpdater: true)));
+            SetPackageUrl(Serve(Package(true, "docs/", "docs/readme.txt")));
 
             string messages = RunUpdater("");
 
             Assert.Equal("Update completed successfully." + Environment.NewLine, messages);
             Assert.Equal("new", File.ReadAllText(Path.Combine(_folder, "TfsStats.exe")));
             Assert.Equal("added", File.ReadAllText(Path.Combine(_folder, "TfsNew.exe")));
+            Assert.Equal("added", File.ReadAllText(Path.Combine(_folder, "docs", "readme.txt")));
             Assert.False(File.Exists(Path.Combine(_folder, "update.zip")));
             Assert.False(File.Exists(Path.Combine(_folder, "update2.exe")));
         }
@@ -148,6 +153,20 @@ namespace TfsTools.Tests
             Assert.Equal("old", File.ReadAllText(Path.Combine(_folder, "TfsStats.exe")));
             Assert.False(File.Exists(Path.Combine(_folder, "TfsNew.exe")));
             Assert.False(File.Exists(Path.Combine(_folder, "update2.exe")));
+        }
+
+        [Fact]
+        public void EntryOutsideTheFolder_IsRefused()
+        {
+            string outside = _folder + ".txt";
+            SetPackageUrl(Serve(Package(true, "../" + Path.GetFileName(outside))));
+
+            string messages = RunUpdater("");
+
+            bool written = File.Exists(outside);
+            File.Delete(outside);
+            Assert.False(written);
+            Assert.StartsWith("An error occured: System.IO.IOException: The package entry ../" + Path.GetFileName(outside) + " lies outside the folder.", messages);
         }
 
         [Fact]

@@ -123,8 +123,8 @@ namespace TelemetryLibrary
 		// This uses reflection to update the 'read only' message property value on the exception which is used in AI aggregations. We don't want sensitive data in there.
 		private void RemoveSensitiveData(Exception ex)
 		{
-			// Throws if the runtime type lacks a private _message field; the caller catches that.
-			ex.GetType().GetField("_message", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ex, RemoveSensitiveData(ex.Message));
+			// The private _message field is declared on Exception, so it is looked up there.
+			typeof(Exception).GetField("_message", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ex, RemoveSensitiveData(ex.Message));
 
 			if (ex.InnerException != null)
 			{
@@ -143,7 +143,7 @@ namespace TelemetryLibrary
 			sensitiveValues.Add(Environment.UserDomainName);
 
 			// Build a regex with all case insensitive sensitive values
-			var regexPattern = "(?:" + String.Join("|", sensitiveValues) + ")";
+			var regexPattern = "(?:" + String.Join("|", sensitiveValues.ConvertAll(Regex.Escape)) + ")";
 
 			// Replace all the sensitive bits with a placeholder in a case insensitive way...
 			return Regex.Replace(textWithSensitiveData, regexPattern, "<value>", RegexOptions.IgnoreCase);

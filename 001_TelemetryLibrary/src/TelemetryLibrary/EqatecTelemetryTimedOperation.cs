@@ -55,6 +55,7 @@ namespace TelemetryLibrary
 				// began.
 				var elapsed = _watch.Elapsed;
 				_watch.Stop();
+				_isRunning = false;
 				_timingScope.Complete();
 				return elapsed;
 			}
@@ -70,6 +71,7 @@ namespace TelemetryLibrary
 			if (_isRunning)
 			{
 				_watch.Stop();
+				_isRunning = false;
 				_timingScope.Cancel();
 			}
 		}
@@ -84,6 +86,7 @@ namespace TelemetryLibrary
 					Cancel();
 				}
 				_timingScope.Dispose();
+				_isDisposed = true;
 			}
 		}
 	}

@@ -150,7 +150,7 @@ namespace TelemetryLibrary
 		// This uses reflection to update the 'read only' message property value on the exception which is used in AI aggregations. We don't want sensitive data in there.
 		private void RemoveSensitiveData(Exception ex)
 		{
-			ex.GetType().GetField("_message", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ex, RemoveSensitiveData(ex.Message));
+			typeof(Exception).GetField("_message", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ex, RemoveSensitiveData(ex.Message));
 
 			if (ex.InnerException != null)
 			{
@@ -168,7 +168,7 @@ namespace TelemetryLibrary
 			sensitiveValues.Add(Environment.UserDomainName);
 
 			// Build a regex with all case insensitive sensitive values
-			var regexPattern = "(?:" + String.Join("|", sensitiveValues) + ")";
+			var regexPattern = "(?:" + String.Join("|", sensitiveValues.ConvertAll(Regex.Escape)) + ")";
 
 			// Replace all the sensitive bits with a placeholder in a case insensitive way...
 			return Regex.Replace(textWithSensitiveData, regexPattern, "<value>", RegexOptions.IgnoreCase);

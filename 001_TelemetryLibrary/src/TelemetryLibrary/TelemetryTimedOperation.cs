@@ -55,6 +55,7 @@ namespace TelemetryLibrary
 			{
 				var elapsed = _watch.Elapsed;
 				_watch.Stop();
+				_isRunning = false;
 				_timingScope.Complete();
 				_timedEvent.End();
 				return elapsed;
@@ -70,6 +71,7 @@ namespace TelemetryLibrary
 			if (_isRunning)
 			{
 				_watch.Stop();
+				_isRunning = false;
 				_timingScope.Cancel();
 				// Cancel mirrors End so the two back ends never disagree on the outcome.
 				_timedEvent.Cancel();
@@ -90,6 +92,7 @@ namespace TelemetryLibrary
 				// Both handles are disposed even after End or Cancel, so this must still run in
 				// either case.
 				_timedEvent.Dispose();
+				_isDisposed = true;
 			}
 		}
 	}

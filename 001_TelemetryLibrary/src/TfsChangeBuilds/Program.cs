@@ -165,9 +165,11 @@ namespace TfsChangeBuilds
 						if (buildNeedsUpdate)
 						{
 							affectedBuilds++;
-							// This save runs in preview too, but nothing on the build was
-							// assigned, so only the information fields need the MakeChanges guard.
-							build.Save();
+							// Saved only with MakeChanges, so a preview writes nothing.
+							if (this.Arguments.MakeChanges)
+							{
+								build.Save();
+							}
 						}
 						// One dot per build, matched or not, gives progress over large result
 						// sets.

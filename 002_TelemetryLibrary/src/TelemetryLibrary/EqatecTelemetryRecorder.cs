@@ -121,9 +121,9 @@ namespace TelemetryLibrary
         /// </summary>
         private void RemoveSensitiveData(Exception ex)
         {
-            // Writes the private message field because Message has no setter; a type without that
-            // field makes GetField return null and this throws.
-            ex.GetType()
+            // Writes the private message field because Message has no setter; the field is declared
+            // on Exception itself, so it is looked up there and not on the derived type.
+            typeof(Exception)
                 .GetField("_message", BindingFlags.NonPublic | BindingFlags.Instance)
                 .SetValue(ex, RemoveSensitiveData(ex.Message));
 
@@ -140,15 +140,15 @@ namespace TelemetryLibrary
         /// </summary>
         private string RemoveSensitiveData(string textWithSensitiveData)
         {
-            // The names are joined into the pattern unescaped, so regex metacharacters in them
-            // change the match.
+            // The names are escaped before they are joined into the pattern, so regex
+            // metacharacters in them match literally.
             List<string> namesToRemove = new List<string>();
             namesToRemove.Add(Environment.MachineName);
             namesToRemove.Add(Environment.UserName);
             namesToRemove.Add(Environment.UserDomainName);
 
             // e.g. (?:MACHINE01|someuser|DOMAIN)
-            string removalRegular = @"(?:" + String.Join("|", namesToRemove) + ")";
+            string removalRegular = @"(?:" + String.Join("|", namesToRemove.ConvertAll(Regex.Escape)) + ")";
 
             // Case-insensitive, e.g. "MACHINE01" also replaces "machine01" in the message.
             return Regex.Replace(textWithSensitiveData, removalRegular, "<value>", RegexOptions.IgnoreCase);

@@ -109,13 +109,11 @@ namespace TelemetryLibrary
 
         private void RemoveSensitiveData(Exception ex)
         {
-            var field = ex
-                .GetType()
+            var field = typeof(Exception)
                 .GetField("_message", BindingFlags.Instance | BindingFlags.NonPublic);
 
             // Modifies the caught exception in place, so callers see the scrubbed message
-            // afterwards. If the field is absent on this type, field is null and this throws,
-            // which the caller catches.
+            // afterwards. The field is declared on Exception, so derived types find it too.
             field
                 .SetValue(ex, RemoveSensitiveData(ex.Message));
 
@@ -132,9 +130,9 @@ namespace TelemetryLibrary
             sensitiveValues.Add(Environment.UserName);
             sensitiveValues.Add(Environment.UserDomainName);
 
-            // The names are joined as a regex alternation without escaping, e.g. machine "PC1" and
+            // The names are escaped and joined as a regex alternation, e.g. machine "PC1" and
             // user "bob" give "(?:PC1|bob|...)", replaced case-insensitively with "<value>".
-            var regex = "(?:" + String.Join("|", sensitiveValues) + ")";
+            var regex = "(?:" + String.Join("|", sensitiveValues.ConvertAll(Regex.Escape)) + ")";
 
             return Regex.Replace(textWithSensitiveData, regex, "<value>", RegexOptions.IgnoreCase);
         }

@@ -49,6 +49,7 @@ namespace TelemetryLibrary
             {
                 var elapsed = _watch.Elapsed;
                 _watch.Stop();
+                _isRunning = false;
 
                 _timingScope.Complete();
 
@@ -65,6 +66,7 @@ namespace TelemetryLibrary
             if (_isRunning)
             {
                 _watch.Stop();
+                _isRunning = false;
 
                 _timingScope.Cancel();
             }
@@ -84,6 +86,7 @@ namespace TelemetryLibrary
                 }
 
                 _timingScope.Dispose();
+                _isDisposed = true;
             }
         }
     }

@@ -140,8 +140,7 @@ namespace TelemetryLibrary
 
         private void RemoveSensitiveData(Exception ex)
         {
-            var field = ex
-                .GetType()
+            var field = typeof(Exception)
                 .GetField("_message", BindingFlags.Instance | BindingFlags.NonPublic);
 
             field
@@ -160,7 +159,7 @@ namespace TelemetryLibrary
             sensitiveValues.Add(Environment.UserName);
             sensitiveValues.Add(Environment.UserDomainName);
 
-            var regex = "(?:" + String.Join("|", sensitiveValues) + ")";
+            var regex = "(?:" + String.Join("|", sensitiveValues.ConvertAll(Regex.Escape)) + ")";
 
             return Regex.Replace(textWithSensitiveData, regex, "<value>", RegexOptions.IgnoreCase);
         }

@@ -53,6 +53,7 @@ namespace TelemetryLibrary
             {
                 var elapsed = _watch.Elapsed;
                 _watch.Stop();
+                _isRunning = false;
 
                 _timingScope.Complete();
                 _timedEvent.End();
@@ -69,6 +70,7 @@ namespace TelemetryLibrary
             if (_isRunning)
             {
                 _watch.Stop();
+                _isRunning = false;
                 _timingScope.Cancel();
                 _timedEvent.Cancel();
             }
@@ -89,6 +91,7 @@ namespace TelemetryLibrary
 
                 _timingScope.Dispose();
                 _timedEvent.Dispose();
+                _isDisposed = true;
             }
         }
     }

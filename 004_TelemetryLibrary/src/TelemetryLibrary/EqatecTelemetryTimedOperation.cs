@@ -52,6 +52,7 @@ namespace TelemetryLibrary
                 TimeSpan elapsed = this._watch.Elapsed;
 
                 this._watch.Stop();
+                this._isRunning = false;
                 this._timingScope.Complete();
 
                 return elapsed;
@@ -65,6 +66,7 @@ namespace TelemetryLibrary
             if (this._isRunning)
             {
                 this._watch.Stop();
+                this._isRunning = false;
                 this._timingScope.Cancel();
             }
         }
@@ -80,6 +82,7 @@ namespace TelemetryLibrary
                 }
 
                 this._timingScope.Dispose();
+                this._isDisposed = true;
             }
         }
     }

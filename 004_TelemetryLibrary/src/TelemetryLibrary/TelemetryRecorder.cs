@@ -144,9 +144,9 @@ namespace TelemetryLibrary
 
         private void RemoveSensitiveData(Exception ex)
         {
-            // Writes the private _message field by reflection, since Message has no setter; a type
-            // without that field makes GetField return null and this throws.
-            ex.GetType().GetField("_message", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            // Writes the private _message field by reflection, since Message has no setter; the
+            // field is declared on Exception, so it is looked up there for derived types too.
+            typeof(Exception).GetField("_message", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                 .SetValue(ex, RemoveSensitiveData(ex.Message));
 
             if (ex.InnerException != null)
@@ -164,8 +164,8 @@ namespace TelemetryLibrary
             sensitiveData.Add(Environment.UserDomainName);
 
             // Names are joined into one case-insensitive alternation, e.g. "(?:PC1|bob|CORP)";
-            // regex metacharacters in a name are not escaped.
-            string sensitiveDataRegex = "(?:" + String.Join("|", sensitiveData) + ")";
+            // regex metacharacters in a name are escaped, so they match literally.
+            string sensitiveDataRegex = "(?:" + String.Join("|", sensitiveData.ConvertAll(System.Text.RegularExpressions.Regex.Escape)) + ")";
 
             return System.Text.RegularExpressions.Regex.Replace(textWithSensitiveData, sensitiveDataRegex, "<value>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
         }

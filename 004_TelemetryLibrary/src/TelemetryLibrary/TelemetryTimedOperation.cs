@@ -59,6 +59,7 @@ namespace TelemetryLibrary
                 TimeSpan elapsed = this._watch.Elapsed;
 
                 this._watch.Stop();
+                this._isRunning = false;
                 // Both sinks are completed in the same call so their timings line up.
                 this._timingScope.Complete();
                 this._timedEvent.End();
@@ -76,6 +77,7 @@ namespace TelemetryLibrary
                 // Cancelling stops the stopwatch and cancels both sinks, so the run is not
                 // reported as completed.
                 this._watch.Stop();
+                this._isRunning = false;
                 this._timingScope.Cancel();
                 this._timedEvent.Cancel();
             }
@@ -94,6 +96,7 @@ namespace TelemetryLibrary
 
                 this._timingScope.Dispose();
                 this._timedEvent.Dispose();
+                this._isDisposed = true;
             }
         }
     }

@@ -128,8 +128,8 @@ namespace TfsMoveDescriptions
                 {
                     // Items with an empty source are skipped; with copyifempty, items whose target
                     // already holds text are skipped too.
-                    if (!String.IsNullOrEmpty(workItem[sourceField].ToString()) 
-                        && (!onlyCopyIfTargetIsEmpty || String.IsNullOrEmpty(workItem[targetField].ToString())))
+                    if (!String.IsNullOrEmpty(Convert.ToString(workItem[sourceField])) 
+                        && (!onlyCopyIfTargetIsEmpty || String.IsNullOrEmpty(Convert.ToString(workItem[targetField]))))
                     {
                         // PartialOpen makes the item editable so field assignments below can be
                         // saved later.

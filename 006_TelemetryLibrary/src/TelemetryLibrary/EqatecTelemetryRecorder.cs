@@ -159,9 +159,8 @@ namespace TelemetryLibrary
             sensitiveStrings.Add(Environment.UserName);
             sensitiveStrings.Add(Environment.UserDomainName);
 
-            // The names go into the pattern unescaped, so regex characters in them act as pattern
-            // syntax.
-            var regExp = "(?:" + string.Join("|", sensitiveStrings) + ")";
+            // The names go into the pattern escaped, so regex characters in them match literally.
+            var regExp = "(?:" + string.Join("|", sensitiveStrings.ConvertAll(System.Text.RegularExpressions.Regex.Escape)) + ")";
             return System.Text.RegularExpressions.Regex.Replace(textWithSensitiveData, regExp, "<value>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
         }
 

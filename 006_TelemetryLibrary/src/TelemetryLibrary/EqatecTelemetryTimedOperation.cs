@@ -58,6 +58,7 @@ namespace TelemetryLibrary
             {
                 var end = _watch.Elapsed;
                 _watch.Stop();
+                _isRunning = false;
                 _timingScope.Complete();
 
                 return end;
@@ -72,6 +73,7 @@ namespace TelemetryLibrary
             if (_isRunning)
             {
                 _watch.Stop();
+                _isRunning = false;
                 _timingScope.Cancel();
             }
         }
@@ -90,6 +92,7 @@ namespace TelemetryLibrary
                     Cancel();
                 }
                 _timingScope.Dispose();
+                _isDisposed = true;
             }
             
         }

@@ -188,7 +188,7 @@ namespace TelemetryLibrary
             sensitiveStrings.Add(Environment.UserName);
             sensitiveStrings.Add(Environment.UserDomainName);
 
-            var regExp = "(?:" + string.Join("|", sensitiveStrings) + ")";
+            var regExp = "(?:" + string.Join("|", sensitiveStrings.ConvertAll(System.Text.RegularExpressions.Regex.Escape)) + ")";
             return System.Text.RegularExpressions.Regex.Replace(textWithSensitiveData, regExp, "<value>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
         }
 

@@ -67,6 +67,7 @@ namespace TelemetryLibrary
             {
                 var end = _watch.Elapsed;
                 _watch.Stop();
+                _isRunning = false;
                 _timingScope.Complete();
                 _timedEvent.End();
 
@@ -82,6 +83,7 @@ namespace TelemetryLibrary
             if (_isRunning)
             {
                 _watch.Stop();
+                _isRunning = false;
                 _timingScope.Cancel();
                 _timedEvent.Cancel();
             }
@@ -102,6 +104,7 @@ namespace TelemetryLibrary
                 }
                 _timingScope.Dispose();
                 _timedEvent.Dispose();
+                _isDisposed = true;
             }
             
         }

@@ -62,9 +62,8 @@ namespace TfsStats
 
                 var vcService = tpc.GetService<VersionControlServer>();
 
-                // Counts history entries under the root, which are changesets rather than
-                // individual files.
-                files = vcService.QueryHistory("$/", RecursionType.Full).Count<Changeset>();
+                // Counts the files under the root at the latest version, deleted ones left out.
+                files = vcService.GetItems("$/", VersionSpec.Latest, RecursionType.Full, DeletedState.NonDeleted, ItemType.File).Items.Length;
                 workspaces = vcService.QueryWorkspaces(null, null, null).Length;
 
                 // The latest changeset id stands in for the changeset count; it assumes ids run

@@ -105,7 +105,7 @@ namespace TelemetryLibrary
     {
       // Message is read-only, so the private _message field is overwritten in place; callers keep
       // seeing the scrubbed text.
-      ex.GetType().GetField("_message", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(ex, RemoveSensitiveData(ex.Message));
+      typeof(Exception).GetField("_message", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(ex, RemoveSensitiveData(ex.Message));
 
       if (ex.InnerException != null)
       {
@@ -121,9 +121,9 @@ namespace TelemetryLibrary
       sensitiveData.Add(Environment.UserName);
       sensitiveData.Add(Environment.UserDomainName);
 
-      // Joined unescaped, e.g. "PC1|bob|CORP"; each case-insensitive match is replaced by
+      // Joined escaped, e.g. "PC1|bob|CORP"; each case-insensitive match is replaced by
       // "<value>".
-      var pattern = "(?:" + string.Join("|", sensitiveData) + ")";
+      var pattern = "(?:" + string.Join("|", sensitiveData.ConvertAll(Regex.Escape)) + ")";
       return Regex.Replace(textWithSensitiveData, pattern, "<value>", RegexOptions.IgnoreCase);
     }
 

@@ -50,6 +50,7 @@ namespace TelemetryLibrary
       {
         var elapsed = _watch.Elapsed;
         _watch.Stop();
+        _isRunning = false;
         _timingScope.Complete();
 
         return elapsed;
@@ -66,6 +67,7 @@ namespace TelemetryLibrary
       if (_isRunning == true)
       {
         _watch.Stop();
+        _isRunning = false;
         _timingScope.Cancel();
       }
     }
@@ -84,6 +86,7 @@ namespace TelemetryLibrary
         }
 
         _timingScope.Dispose();
+        _isDisposed = true;
       }
     }
   }

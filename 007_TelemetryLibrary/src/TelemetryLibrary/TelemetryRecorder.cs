@@ -150,7 +150,7 @@ namespace TelemetryLibrary
     {
       // Rewrites the private _message field in place, because Exception.Message is read-only; this
       // also changes the message seen by any other holder of the exception.
-      ex.GetType().GetField("_message", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(ex, RemoveSensitiveData(ex.Message));
+      typeof(Exception).GetField("_message", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(ex, RemoveSensitiveData(ex.Message));
 
       if (ex.InnerException != null)
       {
@@ -166,9 +166,9 @@ namespace TelemetryLibrary
       sensitiveData.Add(Environment.UserName);
       sensitiveData.Add(Environment.UserDomainName);
 
-      // Names are joined unescaped into an alternation, e.g. "PC1|bob|CORP" matches any of the
+      // Names are escaped and joined into an alternation, e.g. "PC1|bob|CORP" matches any of the
       // three case-insensitively and each hit becomes "<value>".
-      var pattern = "(?:" + string.Join("|", sensitiveData) + ")";
+      var pattern = "(?:" + string.Join("|", sensitiveData.ConvertAll(Regex.Escape)) + ")";
       return Regex.Replace(textWithSensitiveData, pattern, "<value>", RegexOptions.IgnoreCase);
     }
 

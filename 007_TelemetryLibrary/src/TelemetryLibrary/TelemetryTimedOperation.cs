@@ -59,6 +59,7 @@ namespace TelemetryLibrary
       {
         var elapsed = _watch.Elapsed;
         _watch.Stop();
+        _isRunning = false;
 
         _timingScope.Complete();
         _timedEvent.End();
@@ -76,6 +77,7 @@ namespace TelemetryLibrary
       if (_isRunning)
       {
         _watch.Stop();
+        _isRunning = false;
 
         _timingScope.Cancel();
         _timedEvent.Cancel();
@@ -98,6 +100,7 @@ namespace TelemetryLibrary
         _timingScope.Dispose();
 
         _timedEvent.Dispose();
+        _isDisposed = true;
       }
     }
   }

@@ -169,7 +169,7 @@ namespace TelemetryLibrary
 
             // For example, machine "PC1", user "bob" and domain "CORP" give the pattern
             // "(?:PC1|bob|CORP)". Every match, in any case, becomes "<value>".
-            string pattern = "(?:" + string.Join("|", sensitiveData) + ")";
+            string pattern = "(?:" + string.Join("|", sensitiveData.ConvertAll(System.Text.RegularExpressions.Regex.Escape)) + ")";
             return System.Text.RegularExpressions.Regex.Replace(textWithSensitiveData, pattern, "<value>", RegexOptions.IgnoreCase);
         }
 

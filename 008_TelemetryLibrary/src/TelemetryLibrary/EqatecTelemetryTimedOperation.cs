@@ -65,6 +65,7 @@ namespace TelemetryLibrary
             {
                 TimeSpan elapsed = _watch.Elapsed;
                 _watch.Stop();
+                _isRunning = false;
                 this._timingScope.Complete();
                 return elapsed;
             }
@@ -80,6 +81,7 @@ namespace TelemetryLibrary
             if (_isRunning)
             {
                 _watch.Stop();
+                _isRunning = false;
                 // Cancelling the scope discards it, so no timing is reported for this feature.
                 _timingScope.Cancel();
             }
@@ -100,6 +102,7 @@ namespace TelemetryLibrary
                 }
 
                 _timingScope.Dispose();
+                _isDisposed = true;
             }
         }
     }

@@ -91,7 +91,7 @@ namespace TelemetryLibrary
 
         private void RemoveSensitiveData(Exception ex)
         {
-            ex.GetType().GetField("_message", System.Reflection.BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ex, RemoveSensitiveData(ex.Message));
+            typeof(Exception).GetField("_message", System.Reflection.BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ex, RemoveSensitiveData(ex.Message));
             if (ex.InnerException != null)
                 RemoveSensitiveData(ex.InnerException);
         }
@@ -103,7 +103,7 @@ namespace TelemetryLibrary
             sensitiveData.Add(Environment.UserName);
             sensitiveData.Add(Environment.UserDomainName);
 
-            string sensitiveDataRegExp = "(?:" + String.Join("|", sensitiveData) + ")";
+            string sensitiveDataRegExp = "(?:" + String.Join("|", sensitiveData.ConvertAll(Regex.Escape)) + ")";
 
             return Regex.Replace(textWithSensitiveData, sensitiveDataRegExp, "<value>", RegexOptions.IgnoreCase);
         }

@@ -127,7 +127,7 @@ namespace TelemetryLibrary
 
         private void RemoveSensitiveData(Exception ex)
         {
-            ex.GetType().GetField("_message", System.Reflection.BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ex, RemoveSensitiveData(ex.Message));
+            typeof(Exception).GetField("_message", System.Reflection.BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ex, RemoveSensitiveData(ex.Message));
             if (ex.InnerException != null)
                 RemoveSensitiveData(ex.InnerException);
         }
@@ -139,7 +139,7 @@ namespace TelemetryLibrary
             sensitiveData.Add(Environment.UserName);
             sensitiveData.Add(Environment.UserDomainName);
 
-            string sensitiveDataRegExp = "(?:" + String.Join("|", sensitiveData) + ")";
+            string sensitiveDataRegExp = "(?:" + String.Join("|", sensitiveData.ConvertAll(Regex.Escape)) + ")";
 
             return Regex.Replace(textWithSensitiveData, sensitiveDataRegExp, "<value>", RegexOptions.IgnoreCase);
         }

@@ -110,9 +110,19 @@ namespace TfsToolsUpdater
         {
             using (var fileToOpen = ZipFile.OpenRead(sourceZipFile))
             {
+                string folder = Path.GetFullPath(targetFolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 foreach (var item in fileToOpen.Entries)
                 {
-                    string targetFile = Path.Combine(targetFolder, item.FullName);
+                    string targetFile = Path.GetFullPath(Path.Combine(targetFolder, item.FullName));
+                    // An entry may only write inside the folder.
+                    if (!targetFile.StartsWith(folder, StringComparison.Ordinal))
+                        throw new IOException("The package entry " + item.FullName + " lies outside the folder.");
+
+                    // A folder entry has no name; its folder is made for the files inside it.
+                    Directory.CreateDirectory(Path.GetDirectoryName(targetFile));
+                    if (item.Name.Length == 0)
+                        continue;
+
                     if (File.Exists(targetFile))
                         File.Delete(targetFile);
 
