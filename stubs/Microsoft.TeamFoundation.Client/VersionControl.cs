@@ -1,7 +1,6 @@
 // Stand-in for the TFS client object model: version control, computed from the collection's XML
 // file (see CollectionData and README.md): <Item>, <Label>, <Workspace> and <Shelveset> elements.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -97,18 +96,6 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
                     && (labelScope == null || IsUnder(CollectionData.Text(l, "scope"), labelScope, RecursionType.Full))
                     && CollectionData.Matches(owner, CollectionData.Text(l, "owner")))
                 .Select(l => new VersionControlLabel(l, includeItems))
-                .ToArray();
-        }
-
-        /// <summary>
-        /// The changesets with a change under the path, newest first.
-        /// </summary>
-        public IEnumerable<Changeset> QueryHistory(string path, RecursionType recursion)
-        {
-            return _data.Root.Elements("Changeset")
-                .Where(c => c.Elements("Change").Any(change => IsUnder(CollectionData.Text(change, "path"), path, recursion)))
-                .Select(c => new Changeset(c))
-                .OrderByDescending(c => c.ChangesetId)
                 .ToArray();
         }
 
@@ -329,16 +316,6 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
         public DateTime LastModifiedDate { get; private set; }
 
         public Item[] Items { get; private set; }
-    }
-
-    public class Changeset
-    {
-        internal Changeset(XElement element)
-        {
-            ChangesetId = CollectionData.Number(element, "id");
-        }
-
-        public int ChangesetId { get; private set; }
     }
 
     public class BranchObject

@@ -32,8 +32,7 @@ namespace TfsTools.Tests
                 + "<FieldDefinition name='System.Title' type='String' /><FieldDefinition name='System.ChangedBy' type='String' />"
                 + "<FieldDefinition name='System.AttachedFileCount' type='Integer' />"
                 + WorkItem(1, "Amy", 1, 2) + WorkItem(2, "Bob", 3, 0) + WorkItem(3, "Amy", 5, 3) + WorkItem(4, "Carl", 30, 1)
-                + "<Changeset id='1'><Change path='$/Alpha/a.cs' /></Changeset><Changeset id='2'><Change path='$/Beta/b.cs' /></Changeset>"
-                + "<Changeset id='3'><Change path='$/Alpha/c.cs' /><Change path='$/Beta/d.cs' /></Changeset><Changeset id='5' />"
+                + "<Changeset id='1' /><Changeset id='2' /><Changeset id='3' /><Changeset id='5' />"
                 + "<Item path='$/Alpha' type='Folder' /><Item path='$/Alpha/a.cs' /><Item path='$/Alpha/c.cs' /><Item path='$/Beta/b.cs' /><Item path='$/Beta/e.cs' /><Item path='$/Beta/d.cs' deletionId='3' />"
                 + "<Workspace name='w1' owner='Amy' /><Workspace name='w2' owner='Bob' />"
                 + "<Label name='R1' scope='$/Alpha' />"
