@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading;
+using EQATEC.Analytics.Monitor;
 using TelemetryLibrary;
 using Xunit;
 
@@ -79,6 +81,23 @@ namespace TfsTools.Tests
             Assert.Contains("EQATEC\tFeatureCancel\tTool.Dropped", log);
             Assert.DoesNotContain("FeatureCancel\tTool.Ended", log);
             Assert.DoesNotContain("AppInsights", log);
+        }
+
+        [Fact]
+        public void Part006EqatecTelemetryTimedOperation_EndTwiceThenDispose_CompletesOnce()
+        {
+            var monitor = AnalyticsMonitorFactory.CreateMonitor(AnalyticsMonitorFactory.CreateSettings("key"));
+            TimeSpan second;
+            using (var ended = new EqatecTelemetryTimedOperation("Tool.Ended", monitor.TrackFeatureStart("Tool.Ended")))
+            {
+                ended.End();
+                second = ended.End();
+            }
+
+            Assert.Equal(TimeSpan.Zero, second);
+            string log = File.ReadAllText(_log);
+            Assert.Single(Regex.Matches(log, "FeatureComplete\tTool.Ended"));
+            Assert.DoesNotContain("FeatureCancel", log);
         }
 
         [Fact]
