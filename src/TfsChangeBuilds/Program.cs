@@ -88,7 +88,7 @@ namespace TfsChangeBuilds
 						WriteLine("  Log Location:" + build.LogLocation);
 						// The symstore node is only present because the spec asked for that
 						// information type and for succeeded builds.
-						var buildInformation = (IBuildInformation)build.Information;
+						var buildInformation = build.Information;
 						var symStoreInformation = buildInformation.GetNodesByType("SymStoreTransaction");
 						if (symStoreInformation.Count > 0)
 						{
@@ -140,7 +140,7 @@ namespace TfsChangeBuilds
 							buildNeedsUpdate = true;
 							affectedLog++;
 						}
-						var buildInformation = (IBuildInformation)build.Information;
+						var buildInformation = build.Information;
 						var symStoreInformation = buildInformation.GetNodesByType("SymStoreTransaction");
 						if (symStoreInformation.Count > 0)
 						{
