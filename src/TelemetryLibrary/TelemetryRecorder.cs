@@ -204,10 +204,10 @@ namespace TelemetryLibrary
             namesToRemove.Add(Environment.UserDomainName);
             
             // e.g. (?:MACHINE01|someuser|DOMAIN)
-            string removalRegular = @"(?:" + String.Join("|", namesToRemove.ConvertAll(Regex.Escape)) + ")";
+            string removalPattern = @"(?:" + String.Join("|", namesToRemove.ConvertAll(Regex.Escape)) + ")";
 
             // Case-insensitive, e.g. "MACHINE01" also replaces "machine01" in the message.
-            return Regex.Replace(textWithSensitiveData, removalRegular, "<value>", RegexOptions.IgnoreCase);
+            return Regex.Replace(textWithSensitiveData, removalPattern, "<value>", RegexOptions.IgnoreCase);
         }
 
         private string ToAppInsightsFeature(string featureName)
