@@ -52,13 +52,12 @@ namespace TfsStats
 
                 fields = witService.FieldDefinitions.Count;
 
-                var rows = new List<string>();
-                var witsvc = witService;
+                var activeUsers = new List<string>();
                 // The cutoff is seven days before now, written as a short date in the local
                 // culture, so the window starts at midnight of that day.
-                foreach (WorkItem wi in witsvc.Query(@"SELECT [System.ChangedBy] FROM WorkItems WHERE [System.ChangedDate] >= """ + DateTime.Now.Subtract(new TimeSpan(7, 0, 0, 0)).ToShortDateString().ToString() + @""""))
-                    if (!rows.Contains(wi.ChangedBy)) rows.Add(wi.ChangedBy);
-                users = rows.Count;
+                foreach (WorkItem wi in witService.Query(@"SELECT [System.ChangedBy] FROM WorkItems WHERE [System.ChangedDate] >= """ + DateTime.Now.Subtract(new TimeSpan(7, 0, 0, 0)).ToShortDateString() + @""""))
+                    if (!activeUsers.Contains(wi.ChangedBy)) activeUsers.Add(wi.ChangedBy);
+                users = activeUsers.Count;
 
                 var vcService = tpc.GetService<VersionControlServer>();
 
