@@ -72,13 +72,13 @@ namespace TfsExport
                 WriteLine();
             }
 
-            using (var vss = TfsTeamProjectCollectionFactory.GetTeamProjectCollection(new Uri(collectionUrl)))
+            using (var tpc = TfsTeamProjectCollectionFactory.GetTeamProjectCollection(new Uri(collectionUrl)))
             {
-                vss.EnsureAuthenticated();
+                tpc.EnsureAuthenticated();
 
-                WriteLine(ConsoleColor.DarkGray, "Connected to {0} as {1}.", vss.Name, vss.AuthorizedIdentity.DisplayName);
+                WriteLine(ConsoleColor.DarkGray, "Connected to {0} as {1}.", tpc.Name, tpc.AuthorizedIdentity.DisplayName);
 
-                var vcs = vss.GetService<VersionControlServer>();
+                var vcs = tpc.GetService<VersionControlServer>();
 
                 var timer = new Stopwatch();
                 timer.Start();
