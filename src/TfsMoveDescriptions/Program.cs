@@ -12,7 +12,7 @@ namespace TfsMoveDescriptions
     internal class Program : TfsToolUsingObjectModel<TfsMoveDescriptionsArgs>
     {
         /// <summary>
-        /// Run is expected to parse the arguments and call OnExecute.
+        /// Run parses the arguments and calls OnExecute.
         /// </summary>
         private static void Main(string[] args)
         {

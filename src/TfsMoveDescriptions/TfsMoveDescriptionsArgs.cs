@@ -3,8 +3,8 @@ using ConsoleLibrary;
 namespace TfsMoveDescriptions
 {
     /// <summary>
-    /// Command-line options for the move; fields with no ParameterName are presumably matched by
-    /// member name or Alias.
+    /// Command-line options for the move; fields with no ParameterName are matched by member name
+    /// or Alias.
     /// </summary>
     public class TfsMoveDescriptionsArgs : ArgumentsBase
     {
