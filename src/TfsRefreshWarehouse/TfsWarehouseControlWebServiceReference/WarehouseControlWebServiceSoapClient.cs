@@ -143,8 +143,7 @@ namespace TfsRefreshWarehouse.TfsWarehouseControlWebServiceReference {
     
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
-    public
-    partial class WarehouseControlWebServiceSoapClient : System.ServiceModel.ClientBase<WarehouseControlWebServiceSoap>, WarehouseControlWebServiceSoap {
+    public partial class WarehouseControlWebServiceSoapClient : System.ServiceModel.ClientBase<WarehouseControlWebServiceSoap>, WarehouseControlWebServiceSoap {
         
         public WarehouseControlWebServiceSoapClient() {
         }
