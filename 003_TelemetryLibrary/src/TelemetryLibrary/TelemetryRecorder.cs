@@ -108,8 +108,8 @@ namespace TelemetryLibrary
         public ITelemetryTimedOperation TrackFeatureUsageStarted(string featureName)
         {
             var timeScope = this.monitor.TrackFeatureStart(featureName);
-            var e = ServerAnalytics.CurrentRequest.StartTimedEvent(ToAppInsightsFeature(featureName));
-            return new TelemetryTimedOperation(featureName, timeScope, e);
+            var timedEvent = ServerAnalytics.CurrentRequest.StartTimedEvent(ToAppInsightsFeature(featureName));
+            return new TelemetryTimedOperation(featureName, timeScope, timedEvent);
         }
 
         public void TrackValue(string featureName, long trackedValue)

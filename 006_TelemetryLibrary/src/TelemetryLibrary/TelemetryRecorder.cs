@@ -151,9 +151,9 @@ namespace TelemetryLibrary
             {
                 RemoveSensitiveData(ex);
             }
-            catch (Exception Swallowed)
+            catch (Exception swallowedException)
             {
-                monitor.TrackException(Swallowed, "Swallowed exception when trying to remove sensitive information (by using reflection on the internal _message field)");
+                monitor.TrackException(swallowedException, "Swallowed exception when trying to remove sensitive information (by using reflection on the internal _message field)");
             }
 
             monitor.TrackException(ex);

@@ -122,10 +122,10 @@ namespace TelemetryLibrary
                 // caller also sees the cleaned text afterwards.
                 this.RemoveSensitiveData(ex);
             }
-            catch (Exception ex2)
+            catch (Exception swallowedException)
             {
                 // A logging problem must not blow up outer code, so the failure is reported and swallowed.
-                this.monitor.TrackException(ex2, "Swallowed exception when trying to remove sensitive information (by using reflection on the internal _message field)");
+                this.monitor.TrackException(swallowedException, "Swallowed exception when trying to remove sensitive information (by using reflection on the internal _message field)");
             }
 
             // The exception is tracked even if cleaning failed, and in that case its message still
