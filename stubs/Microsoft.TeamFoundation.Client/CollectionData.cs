@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Xml;
 using System.Xml.Linq;
 
 namespace Microsoft.TeamFoundation.Client
@@ -47,7 +48,11 @@ namespace Microsoft.TeamFoundation.Client
 
         public void Save()
         {
-            Root.Document.Save(_path);
+            // Carriage returns in item content are written as &#xD;, so that the next load keeps them.
+            using (XmlWriter writer = XmlWriter.Create(_path, new XmlWriterSettings { Indent = true, NewLineHandling = NewLineHandling.Entitize }))
+            {
+                Root.Document.Save(writer);
+            }
         }
 
         public static string Text(XElement element, string attribute)
